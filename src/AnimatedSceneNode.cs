@@ -52,7 +52,7 @@ namespace Ascend
             {
                 // Copied so the armature can be put first without changing Children; callers get a
                 // read-only snapshot.
-                var children = this.Children.ToList();
+                var children = this.Children.ToList<ITransformable>();
                 if (this.Armature != null)
                     children.Insert(0, this.Armature);
                 return children.AsReadOnly();

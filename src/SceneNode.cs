@@ -144,7 +144,7 @@ namespace Ascend
 		/// A snapshot copy, so callers cannot add or remove children through it.
 		/// </summary>
 		public override IList<ITransformable> TransformChildren
-		{ get { return Children.ToList().AsReadOnly(); } }
+		{ get { return Children.ToList<ITransformable>().AsReadOnly(); } }
 
 		/// <summary>
 		/// A clone of the transform, so edits to the returned value do not move the node.
