@@ -446,8 +446,12 @@ namespace Ascend
 			foreach (var child in xml.Element("Children").Elements()) {
 				if (child.Name == "Bone")
 					bone.Children.Add(ReadBone(arm, child));
-				else
+				else {
+					// an attachment reads its own vertices; later bones still name the skin's
+					var skinAliases = VertexAliases;
 					bone.RigidAttachments.Add(ReadSceneNode(child));
+					VertexAliases = skinAliases;
+				}
 			}
 
 			return bone;
