@@ -86,10 +86,8 @@ namespace Ascend
         {
             get
             {
-                // Same value as the largest EndFrame over all animations: the interval Start is
-                // added and then subtracted again. Zero when there are no animations.
-                return Animations.Count > 0 ? Animations.Max(a => a.StartFrame + a.SceneNode.GetAnimation(a.AnimationName).Start +
-                    a.SceneNode.GetAnimation(a.AnimationName).End - a.SceneNode.GetAnimation(a.AnimationName).Start) : 0;
+                // The largest EndFrame over all animations. Zero when there are no animations.
+                return Animations.Count > 0 ? Animations.Max(a => a.EndFrame) : 0;
             }
         }
 
