@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using System.Windows.Media.Media3D;
 
@@ -75,12 +74,16 @@ namespace Ascend
             if (armaturePose != null)
                 ApplyPose(this, armaturePose);
 
+            // Bones only: an attachment's descendants may hold bones of another armature.
             var bones = new List<Bone>();
-            if (this.RootBone != null)
+            void AddBones(Bone bone)
             {
-                bones.Add(this.RootBone);
-                bones.AddRange(this.RootBone.GetDescendants().OfType<Bone>());
+                bones.Add(bone);
+                foreach (var child in bone.Children)
+                    AddBones(child);
             }
+            if (this.RootBone != null)
+                AddBones(this.RootBone);
             for (int i = 0; i < bones.Count && i < bonePoses.Count; i++)
                 ApplyPose(bones[i], bonePoses[i]);
 
@@ -133,6 +136,7 @@ namespace Ascend
             var normalSums = new Vector3D[restPositions.Count];
             var weightSums = new double[restPositions.Count];
 
+            var armatureMatrix = this.LocalTransform.Value;
             foreach (var bone in bones)
             {
                 // A bone's skinning matrix is inverse(rest matrix) x pose matrix; both run from the bone up
@@ -144,8 +148,8 @@ namespace Ascend
                     restMatrix.Append(((Bone)t).RestMatrix);
                     poseMatrix.Append(t.LocalTransform.Value);
                 }
-                restMatrix.Append(this.LocalTransform.Value);
-                poseMatrix.Append(this.LocalTransform.Value);
+                restMatrix.Append(armatureMatrix);
+                poseMatrix.Append(armatureMatrix);
 
                 var skinning = restMatrix;
                 skinning.Invert();
