@@ -223,7 +223,7 @@ namespace Ascend
         public override Object Clone()
         {
             // The model is cloned so the copy does not share geometry with this node.
-            var node = new AnimatedSceneNode(this.Model.Clone());
+            var node = new AnimatedSceneNode(this.Model != null ? this.Model.Clone() : null);
             this.CloneProperties(node);
             this.CloneChildren(node);
             node.Armature = this.Armature != null ? this.Armature.Clone() as Armature : null; ;
@@ -248,21 +248,25 @@ namespace Ascend
                 node.DefineAnimation(animation.Key, animation.Value);
         }
 
+        private object _animationRun;
         /// <summary>
         /// Runs a background loop that counts whole frames from wall-clock time and hands frame
         /// steps to the UI thread.
         /// </summary>
         private void StartAnimationThread(string animationName, bool loop, bool reverse, int fps, List<AnimationFrame> frames)
         {
+            // Playing is set before the loop starts, so a second Play is refused at once; each loop
+            // runs only while it is the latest, so one left over from a Pause then Play exits.
+            this.AnimationState = AnimationState.Playing;
+            this.CurrentAnimation = animationName;
+            var run = this._animationRun = new object();
+
             // run animation in new thread
             var task = Task.Factory.StartNew(() =>
             {
-                this.AnimationState = AnimationState.Playing;
-                this.CurrentAnimation = animationName;
-
                 var timer = DateTime.Now;
                 int lastFrameCount = 0;
-                while (this.AnimationState == AnimationState.Playing)
+                while (this.AnimationState == AnimationState.Playing && this._animationRun == run)
                 {
                     // calculate current frame
                     var elapsedTime = DateTime.Now - timer;
@@ -312,7 +316,7 @@ namespace Ascend
                 }
 
                 // loop around
-                nextIdx = nextIdx < 0 ? (nextIdx % frames.Count) + frames.Count : nextIdx % frames.Count;
+                nextIdx = nextIdx < 0 ? ((nextIdx % frames.Count) + frames.Count) % frames.Count : nextIdx % frames.Count;
             }
 
             // apply frame
