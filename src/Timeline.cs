@@ -42,6 +42,9 @@ namespace Ascend
         /// the end of all AscendAnimations.</summary>
         private int _currentFrameNumber = -1;
 
+        /// <summary>The latest worker loop; a loop that is no longer the latest exits.</summary>
+        private object _playback;
+
         #endregion
 
         #region Events
@@ -119,7 +122,7 @@ namespace Ascend
         public void Play(bool loop = false, bool restart = false, int fps = 24)
         {
             // Only a second Play while already Playing is rejected; AnimationState turns Playing
-            // on the worker task, so two calls close together can both pass this check.
+            // before the worker task starts, so a second call close behind is rejected too.
             if (AnimationState == AnimationState.Playing)
                 throw new InvalidOperationException("Cannot play Timeline while it is already playing.");
 
@@ -151,16 +154,17 @@ namespace Ascend
             // The loop runs off the UI thread; every change to the frame is marshalled back
             // through Dispatcher.Invoke, because the scene nodes are WPF objects bound to the
             // dispatcher.
+            AnimationState = AnimationState.Playing;
+            object playback = _playback = new object();
             Task.Factory.StartNew(() =>
             {
-                AnimationState = AnimationState.Playing;
                 // lastTime is never moved forward, so totalFrames counts frames since playback
                 // began. Only the difference from the previous count is applied, which keeps
                 // fractions of a frame from being lost. At 24 fps after 1.3 s, totalFrames is 31.
                 DateTime lastTime = DateTime.Now;
                 int lastTotalFrames = 0;
 
-                while (AnimationState == AnimationState.Playing)
+                while (AnimationState == AnimationState.Playing && _playback == playback)
                 {
                     // determine how many frames to progress
                     DateTime thisTime = DateTime.Now;
@@ -193,18 +197,20 @@ namespace Ascend
             {
                 if (!loop)
                 {   // stop at the end
-                    // Without loop, playback clamps to the last frame reached and Complete is
-                    // raised once, after Pause.
-                    currentFrame = reverse ? 0 : EndFrameNumber;
+                    // Without loop, playback applies the last frame reached, leaves the playhead
+                    // past it so the next Play starts over, and raises Complete once, after Pause.
                     Pause();
+                    CurrentFrameNumber = reverse ? 0 : EndFrameNumber;
+                    _currentFrameNumber = reverse ? -1 : EndFrameNumber + 1;
                     RaiseCompleteEvent();
+                    return;
                 }
                 else
                 {   // reset to the beginning
                     // In C# the % operator keeps the sign of the left operand, so negative frames
-                    // are shifted up by the length. With EndFrameNumber 9 (length 10), -3 becomes
-                    // -3 + 10 = 7, and 12 becomes 2.
-                    currentFrame = currentFrame < 0 ? currentFrame % (EndFrameNumber + 1) + EndFrameNumber + 1 : currentFrame % (EndFrameNumber + 1);   // C#'s modulo doesn't work like most people think
+                    // are shifted up by the length and wrapped once more. With EndFrameNumber 9
+                    // (length 10), -3 becomes -3 + 10 = 7, -10 becomes 0, and 12 becomes 2.
+                    currentFrame = currentFrame < 0 ? (currentFrame % (EndFrameNumber + 1) + EndFrameNumber + 1) % (EndFrameNumber + 1) : currentFrame % (EndFrameNumber + 1);   // C#'s modulo doesn't work like most people think
                 }
             }
 
@@ -270,7 +276,11 @@ namespace Ascend
                     foreach (TimelineAnimation oldAnim in Animations.Where(a => a != newAnim && a.SceneNode == newAnim.SceneNode))
                         if (newAnim.StartFrame >= oldAnim.StartFrame && newAnim.StartFrame <= oldAnim.EndFrame ||
                             oldAnim.StartFrame >= newAnim.StartFrame && oldAnim.StartFrame <= newAnim.EndFrame)
+                        {
+                            // The add has happened by now, so it is undone before the throw.
+                            Animations.Remove(newAnim);
                             throw new InvalidOperationException("Added TimelineAnimation overlaps an existing TimelineAnimation.");
+                        }
             }
         }
 
