@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -167,11 +168,11 @@ namespace Ascend
 		/// <returns>The pose data.</returns>
 		private static ObjectPose ReadObjectPose(XElement xml)
 		{
-			// Values are separated by whitespace and parsed with the current culture; each
+			// Values are separated by whitespace and parsed with the invariant culture; each
 			// attribute needs at least three numbers, or the indexing below throws.
-			double[] pos = xml.Attribute("Position").Value.Split().Select(val => double.Parse(val)).ToArray();
-			double[] rot = xml.Attribute("Rotation").Value.Split().Select(val => double.Parse(val)).ToArray();
-			double[] scale = xml.Attribute("Scale").Value.Split().Select(val => double.Parse(val)).ToArray();
+			double[] pos = xml.Attribute("Position").Value.Split().Select(val => double.Parse(val, CultureInfo.InvariantCulture)).ToArray();
+			double[] rot = xml.Attribute("Rotation").Value.Split().Select(val => double.Parse(val, CultureInfo.InvariantCulture)).ToArray();
+			double[] scale = xml.Attribute("Scale").Value.Split().Select(val => double.Parse(val, CultureInfo.InvariantCulture)).ToArray();
 
 			return new ObjectPose() {
 				X = pos[0],
@@ -196,10 +197,10 @@ namespace Ascend
 		private static void ReadMaterial(ModelSceneNode node, XElement xml)
 		{
 			if (xml.Attribute("Texture") != null) {
-				// Texture paths are relative to the folder of the .asc file.
+				// Texture paths are relative to the folder of the .asc file; the Uri needs the full path.
 				string textureFileName = Path.Combine(WorkingDirectory, xml.Attribute("Texture").Value);
 				if (File.Exists(textureFileName)) {
-					node.Model.Material = new DiffuseMaterial(new ImageBrush(new BitmapImage(new Uri(textureFileName))) {
+					node.Model.Material = new DiffuseMaterial(new ImageBrush(new BitmapImage(new Uri(Path.GetFullPath(textureFileName)))) {
 						TileMode = TileMode.Tile,
 						ViewportUnits = BrushMappingMode.Absolute
 					});
@@ -209,7 +210,7 @@ namespace Ascend
 
 			// Reached when there is no texture or its file is missing; needs four scRGB
 			// components, read as red, green, blue, alpha.
-			float[] color = xml.Attribute("Color").Value.Split().Select(val => float.Parse(val)).ToArray();
+			float[] color = xml.Attribute("Color").Value.Split().Select(val => float.Parse(val, CultureInfo.InvariantCulture)).ToArray();
 
 			node.Model.Material = new DiffuseMaterial(new SolidColorBrush(new Color() {
 				ScR = color[0],
@@ -247,12 +248,12 @@ namespace Ascend
 
 					// add normal and texcoord data if they exist
 					if (faceVertex.Attribute("Normal") != null) {
-						double[] normal = faceVertex.Attribute("Normal").Value.Split().Select(val => double.Parse(val)).ToArray();
+						double[] normal = faceVertex.Attribute("Normal").Value.Split().Select(val => double.Parse(val, CultureInfo.InvariantCulture)).ToArray();
 						geometry.Normals.Add(new Vector3D(normal[0], normal[1], normal[2]));
 					}
 
 					if (faceVertex.Attribute("UV") != null) {
-						double[] texcoords = faceVertex.Attribute("UV").Value.Split().Select(val => double.Parse(val)).ToArray();
+						double[] texcoords = faceVertex.Attribute("UV").Value.Split().Select(val => double.Parse(val, CultureInfo.InvariantCulture)).ToArray();
 						geometry.TextureCoordinates.Add(new Point(texcoords[0], texcoords[1]));
 					}
 				}
@@ -285,9 +286,9 @@ namespace Ascend
 
 			foreach (var vertex in vertexElements.Elements("Vertex")) {
 				vertices.Add(new Point3D(
-					double.Parse(vertex.Attribute("X").Value.ToString()),
-					double.Parse(vertex.Attribute("Y").Value),
-					double.Parse(vertex.Attribute("Z").Value)
+					double.Parse(vertex.Attribute("X").Value.ToString(), CultureInfo.InvariantCulture),
+					double.Parse(vertex.Attribute("Y").Value, CultureInfo.InvariantCulture),
+					double.Parse(vertex.Attribute("Z").Value, CultureInfo.InvariantCulture)
 				));
 			}
 
@@ -469,7 +470,7 @@ namespace Ascend
 			// vertex list.
 			foreach (var infl in influences.Elements("Influence")) {
 				var inf = new VertexInfluence() {
-					Weight = double.Parse(infl.Attribute("Weight").Value),
+					Weight = double.Parse(infl.Attribute("Weight").Value, CultureInfo.InvariantCulture),
 					Vertices = VertexAliases[int.Parse(infl.Attribute("Vertex").Value)]
 				};
 
