@@ -54,6 +54,9 @@ namespace Ascend
             MouseUp += new MouseButtonEventHandler(this.SceneViewer3D_MouseUp);
             MouseMove += new MouseEventHandler(this.SceneViewer3D_MouseMove);
             MouseWheel += new MouseWheelEventHandler(this.SceneViewer3D_MouseWheel);
+            // A drag whose capture is lost, e.g. to another window, ends as if the button had been
+            // released.
+            LostMouseCapture += (sender, e) => this.ReleaseMouseButtons();
         }
 
         public Scene3D Scene
@@ -387,7 +390,8 @@ namespace Ascend
             // events work even with camera control turned off.
             this.CheckSceneNodeMouseButtonEvent(e, SceneNode.RaiseMouseDownEvent, SceneNode.RaisePreviewMouseDownEvent);
 
-            if (!this.MouseCameraControl) return;
+            // The camera belongs to the scene, so with no scene there is none to move.
+            if (!this.MouseCameraControl || this.Scene == null) return;
 
             // When both emulation keys are held, neither counts, and a left press orbits.
             this._midKeyDown = this.KeyboardMouseEmulation && Keyboard.IsKeyDown(this.MiddleMouseEmulatorKey) && !Keyboard.IsKeyDown(this.RightMouseEmulatorKey);
@@ -440,7 +444,7 @@ namespace Ascend
         {
             this.CheckSceneNodeMouseWheelEvent(e);
 
-            if (!this.MouseCameraControl) return;
+            if (!this.MouseCameraControl || this.Scene == null) return;
 
             ProjectionCamera camera = this.Scene.Camera;
 
