@@ -131,7 +131,7 @@ namespace Ascend
 
             // Only the sign of fps picks the direction; its magnitude is the rate.
             bool reverse = fps < 0;
-            // make sure the playhead starts in the right position if the previous animation didn't end naturally
+            // make sure the playhead starts in the right position on a restart, or once the previous play has ended
             if (restart || CurrentFrameNumber < 0 || CurrentFrameNumber > EndFrameNumber)
                 _currentFrameNumber = reverse ? EndFrameNumber + 1 : -1;
 
