@@ -110,22 +110,21 @@ namespace Ascend
             ProjectionCamera camera = this.Scene.Camera;
 
             Vector3D right = new Vector3D(Math.Sin(_horizontalAngle + Math.PI / 2), 0, Math.Cos(_horizontalAngle + Math.PI / 2));
-            // Named "up", but this holds the look direction, and its length is the distance to the
-            // target.
-            Vector3D up = camera.LookDirection;
+            // The look direction; its length is the distance to the target.
+            Vector3D towards = camera.LookDirection;
             // Right is horizontal and the look direction points at the target, so their cross
             // product is the screen-up axis used for a vertical drag.
-            Vector3D forward = Vector3D.CrossProduct(right, up);
+            Vector3D up = Vector3D.CrossProduct(right, towards);
             // The look direction flattened onto the ground plane, so a middle-button drag moves
             // the camera without changing its height.
-            Vector3D forwardXZ = new Vector3D(up.X, 0, up.Z);
+            Vector3D forwardXZ = new Vector3D(towards.X, 0, towards.Z);
 
             right.Normalize();
-            forward.Normalize();
+            up.Normalize();
             forwardXZ.Normalize();
 
             Vector mouseDelta = this._mouseReferencePosition - e.GetPosition(this);
-            Double distance = up.Length;
+            Double distance = towards.Length;
 
             // Example: with sensitivity 1 and a target 10 units away, a 100 pixel drag moves 100 *
             // 0.002 * 10 = 2 units, so panning keeps pace with the camera's distance.
@@ -141,7 +140,7 @@ namespace Ascend
             Double dy = Convert.ToByte(this._rightMouseDown) * mouseDelta.Y * -constant;
             Double dz = Convert.ToByte(this._midMouseDown) * mouseDelta.Y * -constant;
 
-            camera.Position = this._cameraReferencePosition + dx * right + dy * forward + dz * forwardXZ;
+            camera.Position = this._cameraReferencePosition + dx * right + dy * up + dz * forwardXZ;
         }
         /// <summary>
         /// Orbits the camera around the point LookDirection reaches, at the same distance, using
