@@ -286,7 +286,7 @@ namespace Ascend
 
 			foreach (var vertex in vertexElements.Elements("Vertex")) {
 				vertices.Add(new Point3D(
-					double.Parse(vertex.Attribute("X").Value.ToString(), CultureInfo.InvariantCulture),
+					double.Parse(vertex.Attribute("X").Value, CultureInfo.InvariantCulture),
 					double.Parse(vertex.Attribute("Y").Value, CultureInfo.InvariantCulture),
 					double.Parse(vertex.Attribute("Z").Value, CultureInfo.InvariantCulture)
 				));
@@ -394,7 +394,7 @@ namespace Ascend
 
 			foreach (var anim in xml.Element("Animations").Elements("Animation")) {
 				node.DefineAnimation(
-					anim.Attribute("Name").Value.ToString(),
+					anim.Attribute("Name").Value,
 					new FrameInterval(
 						int.Parse(anim.Attribute("FrameStart").Value),
 						int.Parse(anim.Attribute("FrameEnd").Value)

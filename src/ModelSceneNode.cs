@@ -26,7 +26,7 @@ namespace Ascend
 		{
 			var clone = new ModelSceneNode();
 			// The mesh is cloned, so deforming the clone leaves the original's geometry alone.
-			clone.Model = (Model != null) ? Model.Clone() as GeometryModel3D : null;
+			clone.Model = (Model != null) ? Model.Clone() : null;
 
 			CloneProperties(clone);
 			CloneChildren(clone);
