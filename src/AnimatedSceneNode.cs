@@ -226,7 +226,7 @@ namespace Ascend
             var node = new AnimatedSceneNode(this.Model != null ? this.Model.Clone() : null);
             this.CloneProperties(node);
             this.CloneChildren(node);
-            node.Armature = this.Armature != null ? this.Armature.Clone() as Armature : null; ;
+            node.Armature = this.Armature != null ? this.Armature.Clone() as Armature : null;
             return node;
         }
 
@@ -262,7 +262,7 @@ namespace Ascend
             var run = this._animationRun = new object();
 
             // run animation in new thread
-            var task = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 var timer = DateTime.Now;
                 int lastFrameCount = 0;
